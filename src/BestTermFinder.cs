@@ -90,6 +90,7 @@ namespace BelneLia.Ethylene.Furnace
         private long _miss;
         private int[] _indexMap;
         private int _maxIndex;
+        private readonly object _lock = new object();
 
         #endregion // Private Instance Data
 
@@ -201,6 +202,55 @@ namespace BelneLia.Ethylene.Furnace
             }
             // Counts non-null third-level arrays against the full cube of slots.
             return (double)count / (double)(_maxIndex * _maxIndex * _maxIndex);
+        }
+
+        /// <summary>
+        /// The weighted sum over rows of the product of four variables: the normal-equation sum of
+        /// the terms index1*index2 and index3*index4. Sums of inputs and constants are kept, in
+        /// any order of the four, until Clear.
+        /// </summary>
+        public double Sum(int index1, int index2, int index3, int index4)
+        {
+            int[] slots = { _indexMap[index1], _indexMap[index2], _indexMap[index3], _indexMap[index4] };
+            System.Array.Sort(slots);
+            if (slots[0] < 0 || slots[3] >= _maxIndex)
+            {
+                return Compute(index1, index2, index3, index4);
+            }
+            lock (_lock)
+            {
+                double[][][] cacheI = _cache[slots[0]] ?? (_cache[slots[0]] = new double[_maxIndex][][]);
+                double[][] cacheJ = cacheI[slots[1]] ?? (cacheI[slots[1]] = new double[_maxIndex][]);
+                double[] cacheK = cacheJ[slots[2]];
+                if (cacheK == null)
+                {
+                    cacheK = cacheJ[slots[2]] = new double[_maxIndex];
+                    for (int l = 0; l < _maxIndex; ++l)
+                    {
+                        cacheK[l] = double.NaN;
+                    }
+                }
+                if (double.IsNaN(cacheK[slots[3]]))
+                {
+                    ++_miss;
+                    cacheK[slots[3]] = Compute(index1, index2, index3, index4);
+                }
+                else
+                {
+                    ++_hit;
+                }
+                return cacheK[slots[3]];
+            }
+        }
+
+        private double Compute(int index1, int index2, int index3, int index4)
+        {
+            double sum = 0.0;
+            for (int row = 0; row < _rows; ++row)
+            {
+                sum += _weights[row] * _data[index1, row] * _data[index2, row] * _data[index3, row] * _data[index4, row];
+            }
+            return sum;
         }
 
         #endregion // Methods

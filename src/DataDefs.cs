@@ -5,14 +5,6 @@ using System.Xml;
 using System.Xml.XPath;
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Furnace.Properties;
-using ATConvert;
-using AlbeZo.Ethylene;
-using ATEthyleneCommon;
-using CommonLib.Utils;
-using BelneLia.Ethylene.Utils;
-using AspenUnits = AlbeZo.Ethylene.Units;
-
-using VariableValue = ATEthyleneCommon.VariableValueLite;
 
 namespace BelneLia.Ethylene.Furnace
 {
@@ -165,9 +157,10 @@ namespace BelneLia.Ethylene.Furnace
          {
             switch (_type)
             {
-               case VariableType.INLET:
-               case VariableType.INBETWEEN:
-               case VariableType.INREGIME:
+               case VariableType.Offset:
+               case VariableType.Constant:
+               case VariableType.Input:
+               case VariableType.InputComposition:
                   return true;
                default:
                   return false;
@@ -187,9 +180,8 @@ namespace BelneLia.Ethylene.Furnace
          {
             switch (_type)
             {
-               case VariableType.OUTLET:
-               case VariableType.MIDDLE:
-               case VariableType.OUTREGIME:
+               case VariableType.Output:
+               case VariableType.OutputComposition:
                   return true;
                default:
                   return false;

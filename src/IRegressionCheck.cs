@@ -13,7 +13,8 @@ namespace BelneLia.Ethylene.Furnace
     public enum RegressionCheckCategory
     {
         Simulation,
-        Correlation
+        Correlation,
+        None
     }
 
     /// <summary>

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.IO;
 using System.Globalization;
-using BelneLia.Ethylene.Furnace.Optimize;
 using System.Xml.XPath;
 using System.Xml;
 using System.Text;

@@ -28,7 +28,10 @@ namespace BelneLia.Ethylene.Furnace
         Output,
         OutputComposition,
         Constant,
-        Ignored
+        Ignored,
+        LinearCorrection,
+        ReciprocalCorrection,
+        Offset2
     }
 
     public enum CorrelationTermType
