@@ -254,7 +254,7 @@ namespace BelneLia.Ethylene.Furnace
          else
          {
             Minimum = Math.Min(Minimum, component.Minimum);
-            Maximum = Math.Min(Maximum, component.Maximum);
+            Maximum = Math.Max(Maximum, component.Maximum);
          }
 
          foreach (CorrelationFactor sfactor in component.Factor)
@@ -274,8 +274,8 @@ namespace BelneLia.Ethylene.Furnace
 
             if (!found)
             {
-               // Need term arrays of the right size
-               Factor.Add(sfactor);
+               // A copy, so that the component keeps its own coefficient.
+               Factor.Add(new CorrelationFactor(this) { _term1 = sfactor.Term1, _term2 = sfactor.Term2, _coefficient = sfactor.Coefficient });
             }
          }
       }

@@ -433,7 +433,7 @@ namespace BelneLia.Ethylene.Furnace
                         string feedstock = string.Empty;
                         // Feedstock sections open and close whenever the feedstock type changes,
                         // so results are grouped only if the file lists them contiguously by type.
-                        nodes = results.Select("//simulationResult[number(weight)!=0]");
+                        nodes = results.Select("//simulationResult[number(@weight)!=0]");
                         try
                         {
                             while (nodes.MoveNext())
@@ -473,14 +473,14 @@ namespace BelneLia.Ethylene.Furnace
                     {
                         // Parameter names are taken from the first weighted run only; parameters
                         // appearing only in later runs are not checked.
-                        nodes = results.Select("//simulationResult[number(weight)!=0][1]/spyroRun[1]/inputs/operatingParameters/@*");
+                        nodes = results.Select("//simulationResult[number(@weight)!=0][1]/spyroRun[1]/inputs/operatingParameters/@*");
                         while (nodes.MoveNext())
                         {
                             XPathNodeIterator subNodes;
                             string parameter = nodes.Current.Name;
                             string text, minText = string.Empty, maxText = string.Empty;
                             double value, min = double.NaN, max = double.NaN;
-                            subNodes = results.Select("//simulationResult[number(weight)!=0]/spyroRun/inputs/operatingParameters/@" + parameter);
+                            subNodes = results.Select("//simulationResult[number(@weight)!=0]/spyroRun/inputs/operatingParameters/@" + parameter);
                             while (subNodes.MoveNext())
                             {
                                 text = subNodes.Current.Value;
@@ -511,7 +511,7 @@ namespace BelneLia.Ethylene.Furnace
                                     // Runs at the lowest and highest value of each parameter are
                                     // checked separately to show whether failures cluster at the
                                     // edges of the input range.
-                                    CheckSimulationQuality(check, results.Select("//simulationResult[number(weight)!=0]/spyroRun[inputs/operatingParameters/@" + parameter + "='" + minText + "']"));
+                                    CheckSimulationQuality(check, results.Select("//simulationResult[number(@weight)!=0]/spyroRun[inputs/operatingParameters/@" + parameter + "='" + minText + "']"));
                                 }
                                 finally
                                 {
@@ -521,7 +521,7 @@ namespace BelneLia.Ethylene.Furnace
                                 check.BlockStart(maxText);
                                 try
                                 {
-                                    CheckSimulationQuality(check, results.Select("//simulationResult[number(weight)!=0]/spyroRun[inputs/operatingParameters/@" + parameter + "='" + maxText + "']"));
+                                    CheckSimulationQuality(check, results.Select("//simulationResult[number(@weight)!=0]/spyroRun[inputs/operatingParameters/@" + parameter + "='" + maxText + "']"));
                                 }
                                 finally
                                 {

@@ -37,16 +37,21 @@ namespace BelneLia.Ethylene.Furnace.Tests
         }
 
         /// <summary>
-        /// One simulationResult holding one spyroRun.
+        /// One simulationResult holding a spyroRun for each of the comma-separated results.
         /// </summary>
-        public static string Run(string feedstock, string result, IDictionary<string, double> operating, IDictionary<string, double> feed,
+        public static string Run(string feedstock, string results, IDictionary<string, double> operating, IDictionary<string, double> feed,
             IDictionary<string, double> performance, IDictionary<string, double> product)
         {
-            return string.Format(CultureInfo.InvariantCulture,
-                "<simulationResult furnaceType=\"SRT\" feedstockType=\"Naphtha\" feedstockName=\"{0}\" runTime=\"2024-01-31T10:00:00\" runBy=\"test\" runOn=\"here\" weight=\"1\" feedstockProcessed=\"OK\">" +
-                "<spyroRun result=\"{1}\" resultDescription=\"{1}\"><inputs><operatingParameters{2}/><fullAnalysis{3}/></inputs>" +
-                "<outputs><performanceParameters{4}/><fullAnalysis{5}/></outputs></spyroRun></simulationResult>",
-                feedstock, result, Attributes(operating), Attributes(feed), Attributes(performance), Attributes(product));
+            StringBuilder text = new StringBuilder();
+            foreach (string result in results.Split(','))
+            {
+                text.AppendFormat(CultureInfo.InvariantCulture,
+                    "<spyroRun result=\"{0}\" resultDescription=\"{0}\"><inputs><operatingParameters{1}/><fullAnalysis{2}/></inputs>" +
+                    "<outputs><performanceParameters{3}/><fullAnalysis{4}/></outputs></spyroRun>",
+                    result, Attributes(operating), Attributes(feed), Attributes(performance), Attributes(product));
+            }
+            return "<simulationResult furnaceType=\"SRT\" feedstockType=\"Naphtha\" feedstockName=\"" + feedstock
+                + "\" runTime=\"2024-01-31T10:00:00\" runBy=\"test\" runOn=\"here\" weight=\"1\" feedstockProcessed=\"OK\">" + text + "</simulationResult>";
         }
 
         public static string Write(string folder, string optimization, IEnumerable<string> runs)
