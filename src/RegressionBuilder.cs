@@ -88,9 +88,7 @@ namespace BelneLia.Ethylene.Furnace
 		{
 			if (numberParameters == 0)
 			{
-				// The loop stops one short of the last variable, so the last variable can never be
-				// matched by name.
-				for (int i = 0; i < _variables.Count - 1; i++)
+				for (int i = 0; i < _variables.Count; i++)
 				{
 					VariableBuildInfo variable = _variables[i];
 					switch (variable.Type)

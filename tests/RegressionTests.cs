@@ -95,5 +95,25 @@ namespace BelneLia.Ethylene.Furnace.Tests
 
             Assert.Equal(1, regression.SelectNodes("//correlations/correlation").Count);
         }
+
+        [Fact]
+        public void FunctionInputIsEvaluatedFromTheVariablesItNamesUpToTheLast()
+        {
+            // C2H2, 0.00001 * Flowrate, is the last variable read.
+            string file = Simulations.Write(Simulations.Folder(), null, Simulations.Grid());
+            File.WriteAllText(file, File.ReadAllText(file).Replace("regressionSet=\"Naphtha\">",
+                "regressionSet=\"Naphtha\"><functions><function name=\"HCRatio\" equation=\"Output_C2H2 * 100000\"/></functions>"));
+            XPathNavigator results = new XPathDocument(file).CreateNavigator();
+            RegressionBuilder builder = new RegressionBuilder(null, null);
+            builder.ReadVariables(results);
+            builder.ReadSimulationData(results);
+
+            int ratio = builder.Variables.FindIndex(variable => variable.Title == "HCRatio");
+            int flowrate = builder.Variables.FindIndex(variable => variable.Title == "Flowrate");
+            for (int j = 0; j < builder.Simulations.Count; j++)
+            {
+                Assert.Equal(builder.Values[flowrate, j], builder.Values[ratio, j], 6);
+            }
+        }
     }
 }
