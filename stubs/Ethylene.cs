@@ -65,16 +65,13 @@ namespace BelneLia.Ethylene.Common
     }
 
     /// <summary>
-    /// Plain stand-in for the host program's help viewer: it remembers each form's topic and
-    /// shows the topic name when help is asked for.
+    /// Plain stand-in for the host program's help viewer: it shows the topic name when help is
+    /// asked for.
     /// </summary>
     public static class ECHelpSupport
     {
-        private static readonly Dictionary<Form, string> _topics = new Dictionary<Form, string>();
-
         public static void SetConfigHelpTopic(Form form, string topic)
         {
-            _topics[form] = topic;
         }
 
         public static void ShowConfigHelpTopic(Form form, string topic)
