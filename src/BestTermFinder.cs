@@ -132,6 +132,7 @@ namespace BelneLia.Ethylene.Furnace
 
         public void Extend(List<VariableBuildInfo> variables)
         {
+            _cols = variables.Count;
             int[] temp = new int[_cols];
             int count = 0;
             bool same = true;
@@ -140,7 +141,7 @@ namespace BelneLia.Ethylene.Furnace
                 if (variables[i].IsInput || variables[i].Type == VariableType.Constant)
                 {
                     temp[i] = count++;
-                    if (i < _maxIndex)
+                    if (i < _indexMap.Length)
                     {
                         if (temp[i] != _indexMap[i])
                         {
@@ -172,8 +173,8 @@ namespace BelneLia.Ethylene.Furnace
         public double Occupancy()
         {
             // Fraction of the four-dimensional slot space that missed, with each miss counted as
-            // one filled entry. The product is int and can overflow for large _maxIndex.
-            return (double)_miss / (double)(_maxIndex * _maxIndex * _maxIndex * _maxIndex);
+            // one filled entry.
+            return (double)_miss / ((double)_maxIndex * _maxIndex * _maxIndex * _maxIndex);
         }
 
         public double Occupancy2()
@@ -469,9 +470,12 @@ namespace BelneLia.Ethylene.Furnace
                         return;
                     }
                     // Skips terms already chosen as related or fixed, so none appears twice.
-                    if (termList.Contains(term))
+                    lock (_sync)
                     {
-                        return;
+                        if (termList.Contains(term))
+                        {
+                            return;
+                        }
                     }
 
                     double coefficientX, coefficientY, fitError;

@@ -1084,6 +1084,11 @@ namespace BelneLia.Ethylene.Furnace
       public VariableBuildInfo(VariableBuildInfo copy)
          : base(copy)
       {
+         _incompatible = copy._incompatible == null ? null : new List<VariableInfo>(copy._incompatible);
+         _priority = copy._priority;
+         _sequence = copy._sequence;
+         _logDomain = copy._logDomain;
+         _scale = copy._scale;
       }
       #endregion Constructors 
 

@@ -751,7 +751,7 @@ namespace BelneLia.Ethylene.Furnace
 			// loop starts at 1.
 			for (int i = 1; i < coefficients.Length; i++)
 			{
-				formula.Coefficient[i] *= offsetFactor;
+				coefficients[i] *= offsetFactor;
 			}
 			RegressCalculateError(weights.Length, weights, outputIndex, formula, residuals, coefficients);
 			Log(MessageType.Detail,
@@ -768,8 +768,8 @@ namespace BelneLia.Ethylene.Furnace
 					formula.Disparity));
 
 			RootN optimiser = new RootN() { Tolerance = 0.001, IterationLimit = 200 };
-			// A NaN result from Powell means no usable optimum was found. The coefficients then
-			// stay as they were after the offset.
+			// A NaN result from Powell means no usable optimum was found. The formula's
+			// coefficients then stay as they were before the offset.
 			if (!double.IsNaN(optimiser.Powell(fit.Evaluate, coefficients, increments)))
 			{
 				RegressCalculateError(weights.Length, weights, outputIndex, formula, residuals, coefficients);
@@ -938,9 +938,7 @@ namespace BelneLia.Ethylene.Furnace
 								attempt.Exclude = true;
 							}
 						}
-						// Both sides of this condition test Index2, so it matches only when root1
-						// and root2 are equal.
-						if (_variables[attempt.Index2].RootName == root1 && _variables[attempt.Index2].RootName == root2)
+						if (_variables[attempt.Index2].RootName == root1 && _variables[attempt.Index1].RootName == root2)
 						{
 							if (excludeList.Contains(_variables[index1].Modifier == null ? "value" : _variables[index1].Modifier.Modifier))
 							{

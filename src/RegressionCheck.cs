@@ -189,7 +189,7 @@ namespace BelneLia.Ethylene.Furnace
       // data2="b".
       if (data != null)
         for (int i=0; i < data.Length; i++)
-          _writer.WriteAttributeString("data" + (i + 1).ToString(CultureInfo.InvariantCulture), data[i].ToString());
+          _writer.WriteAttributeString("data" + (i + 1).ToString(CultureInfo.InvariantCulture), data[i]);
       _writer.WriteEndElement();
       ItemNote(level);
     }

@@ -217,8 +217,7 @@ namespace BelneLia.Ethylene.Furnace
                         break;
 
                     case ProgressType.Status:
-                        // Passes e.UserState, which is the Progress object, not its Info.
-                        Note((string)e.UserState);
+                        Note((string)progress.Info);
                         break;
 
                     // Info is {position, total}. Starting a new case resets the regression
@@ -274,7 +273,10 @@ namespace BelneLia.Ethylene.Furnace
             while (!semaphore.WaitOne(1000, false))
             {
                 if (backgroundWorker.CancellationPending)
+                {
+                    semaphore.Close();
                     return;
+                }
                 backgroundWorker.ReportProgress(0, Properties.Resources.WaitingForAnother);
             }
             try
@@ -382,6 +384,7 @@ namespace BelneLia.Ethylene.Furnace
                 // Released even when a set throws, so other instances waiting on the semaphore are
                 // not blocked by a failed run.
                 semaphore.Release();
+                semaphore.Close();
             }
             // Final report fills the case progress bar, including after a break on cancel.
             backgroundWorker.ReportProgress(0, new Progress(ProgressType.ProgressCase, new int[] { _inputFiles.Count, _inputFiles.Count }));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.IO;
 using System.Xml;
 using System.Xml.XPath;
@@ -85,6 +86,28 @@ namespace BelneLia.Ethylene.Furnace.Tests
             CorrelationFormulaSet set = new CorrelationFormulaSet(regression.CreateNavigator());
             set.SetData(Simulations.Data(set, inputs));
             Assert.Equal(Simulations.Ethylene(inputs), set.OutputData(set.GetOutputNameIndex("C2H4")), 3);
+        }
+
+        [Fact]
+        public void ChosenTermExcludesItsRootsInTheReverseOrderToo()
+        {
+            // Flowrate.SteamRatio is taken before SteamRatio.inv(Flowrate), which pairs the same
+            // roots the other way round.
+            KeyValueConfigurationElement exclude = RegressionBuilder.AppSettings["exclude.value"];
+            string shipped = exclude.Value;
+            exclude.Value = "value,inv";
+            try
+            {
+                XmlDocument regression = Simulations.Regress(Simulations.Write(Simulations.Folder(), null,
+                    Simulations.Grid(inputs => Simulations.CoilDuty(inputs) + 40.0 * inputs["SteamRatio"] / inputs["Flowrate"])), new Recorder());
+
+                Assert.NotNull(regression.SelectSingleNode("//correlation[@name='CoilDuty']/term[factor[@name='Flowrate' and not(@modifier)] and factor[@name='SteamRatio']]"));
+                Assert.Null(regression.SelectSingleNode("//correlation[@name='CoilDuty']/term[factor[@name='Flowrate' and @modifier='inv'] and factor[@name='SteamRatio']]"));
+            }
+            finally
+            {
+                exclude.Value = shipped;
+            }
         }
 
         [Fact]

@@ -92,9 +92,9 @@ namespace BelneLia.Ethylene.Furnace.Tests
         /// <summary>
         /// 45 runs over a grid of operating conditions and three feeds; the outputs are CoilDuty,
         /// C2H4 and C3H4 (which the shipped logThreshold puts in the log domain), a constant CO2
-        /// and a C2H2 below the outputThreshold.
+        /// and a C2H2 below the outputThreshold. A coilDuty function replaces CoilDuty.
         /// </summary>
-        public static List<string> Grid()
+        public static List<string> Grid(Func<IDictionary<string, double>, double> coilDuty = null)
         {
             List<string> runs = new List<string>();
             int count = 0;
@@ -108,7 +108,7 @@ namespace BelneLia.Ethylene.Furnace.Tests
                         Dictionary<string, double> inputs = Inputs(flowrate, 0.3 + 0.2 * steam, 570.0 + 30.0 * temperature, 20.0 + 5.0 * (mix % 3), 30.0 + 4.0 * ((mix / 3) % 2));
                         runs.Add(Run("F" + (count++).ToString(CultureInfo.InvariantCulture), "OK",
                             Pick(inputs, "Flowrate", "SteamRatio", "TemperatureIn"), Pick(inputs, "C2H6", "C3H8", "NC4H10"),
-                            new Dictionary<string, double> { { "CoilDuty", CoilDuty(inputs) } },
+                            new Dictionary<string, double> { { "CoilDuty", (coilDuty ?? CoilDuty)(inputs) } },
                             new Dictionary<string, double> { { "C2H4", Ethylene(inputs) }, { "C3H4", Propadiene(inputs) }, { "CO2", 0.5 }, { "C2H2", 0.00001 * flowrate } }));
                     }
                 }
