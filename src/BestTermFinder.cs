@@ -352,7 +352,7 @@ namespace BelneLia.Ethylene.Furnace
             _sumY = 0.0;
             _sumYY = 0.0;
             double weight;
-            double wyDouble;
+            double residual;
             // Find the mean weighted y
             unsafe
             {
@@ -363,10 +363,10 @@ namespace BelneLia.Ethylene.Furnace
                     for (int i = _rowCount; i > 0; --i)
                     {
                         weight = *weights++;
-                        wyDouble = *residuals++;
-                        weight *= wyDouble;
+                        residual = *residuals++;
+                        weight *= residual;
                         _sumY += weight;
-                        _sumYY += wyDouble * weight;
+                        _sumYY += residual * weight;
                     }
                 }
             }

@@ -151,12 +151,12 @@ namespace BelneLia.Ethylene.Furnace
         lvFeedstock.Items.Clear();
         if (lvComponents.SelectedItems.Count > 0)
         {
-          ComponentDistribution distribition = (ComponentDistribution)lvComponents.SelectedItems[0].Tag;
+          ComponentDistribution distribution = (ComponentDistribution)lvComponents.SelectedItems[0].Tag;
 
-          if (distribition.Lumps != null)
+          if (distribution.Lumps != null)
           {
             StringBuilder builder = new StringBuilder();
-            foreach (string name in distribition.Lumps)
+            foreach (string name in distribution.Lumps)
             {
               if (builder.Length > 0)
                 builder.Append(", ");
@@ -166,20 +166,20 @@ namespace BelneLia.Ethylene.Furnace
           }
 
           List<string> order = new List<string>();
-          foreach (string feedstock in distribition.Keys)
+          foreach (string feedstock in distribution.Keys)
             order.Add(feedstock);
 
           // _sort is set only for the duration of the sort.
-          _sort = distribition;
+          _sort = distribution;
           order.Sort(CompareFeedstocks);
           _sort = null;
 
           foreach (string feedstock in order)
           {
-            ListViewItem item = new ListViewItem(distribition[feedstock].ToString("F1", CultureInfo.CurrentCulture));
+            ListViewItem item = new ListViewItem(distribution[feedstock].ToString("F1", CultureInfo.CurrentCulture));
             item.SubItems.Add(feedstock);
             lvFeedstock.Items.Add(item);
-            item.Tag = distribition[feedstock];
+            item.Tag = distribution[feedstock];
           }
           // The feedstock list was rebuilt with nothing selected, so the circle marker is dropped.
           _feedstock = null;
@@ -207,16 +207,16 @@ namespace BelneLia.Ethylene.Furnace
     /// </summary>
     private void lvFeedstock_SelectedIndexChanged(object sender, EventArgs e)
     {
-      string oldFeedstock;
+      string selectedFeedstock;
 
       if (lvFeedstock.SelectedItems.Count == 0)
-        oldFeedstock = null;
+        selectedFeedstock = null;
       else
-        oldFeedstock = lvFeedstock.SelectedItems[0].SubItems[1].Text;
+        selectedFeedstock = lvFeedstock.SelectedItems[0].SubItems[1].Text;
 
-      if (_feedstock != oldFeedstock)
+      if (_feedstock != selectedFeedstock)
       {
-        _feedstock = oldFeedstock;
+        _feedstock = selectedFeedstock;
         lvComponents.Invalidate();
       }
     }
@@ -293,8 +293,8 @@ namespace BelneLia.Ethylene.Furnace
         foreach (string name in _data.Keys)
         {
           ComponentDistribution distribution = _data[name];
-          double compositions = 0.5 * (distribution[name1] + distribution[name2]);
-          distribution.Add((distribution.Count + 1).ToString(CultureInfo.InvariantCulture), compositions);
+          double midpoint = 0.5 * (distribution[name1] + distribution[name2]);
+          distribution.Add((distribution.Count + 1).ToString(CultureInfo.InvariantCulture), midpoint);
         }
       }
     }
@@ -401,13 +401,13 @@ namespace BelneLia.Ethylene.Furnace
         {
           ComponentDistribution distribution = this[name];
           double fmin = 0.0, fmax = 0.0;
-          bool flag = true;
+          bool first = true;
           foreach (string feedstock in distribution.Keys)
           {
-            if (flag)
+            if (first)
             {
               fmin = fmax = distribution[feedstock];
-              flag = false;
+              first = false;
             }
             else
             {

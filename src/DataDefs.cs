@@ -739,11 +739,11 @@ namespace BelneLia.Ethylene.Furnace
             ret.Add(name);
             // Lumped member names are appended straight after their parent input, so each member
             // gets its own input index that the lump entries can refer to.
-            XPathNodeIterator Nodes = iterator.Select("lump");
-            if (Nodes != null && Nodes.Count > 0)
+            XPathNodeIterator nodes = iterator.Select("lump");
+            if (nodes != null && nodes.Count > 0)
             {
-               while (Nodes.MoveNext())
-                  ret.Add(Nodes.Current.GetAttribute("name", ""));
+               while (nodes.MoveNext())
+                  ret.Add(nodes.Current.GetAttribute("name", ""));
             }
          }
          return ret;

@@ -257,8 +257,8 @@ namespace BelneLia.Ethylene.Furnace
         /// <returns>HC Ratio</returns>
         public static double CalculateHCRatio(List<double> compositions)
         {
-            double num = 0;
-            double num1 = 0;
+            double hydrogen = 0;
+            double carbon = 0;
             for (int i = 0; i < compositions.Count; i++)
             {
                 // Composition position i maps to component number i + 1, so the list must follow
@@ -266,12 +266,12 @@ namespace BelneLia.Ethylene.Furnace
                 ComponentEntry component = ComponentList.GetSpyroComponent(i + 1);
                 // The composition is divided by molecular weight to give a molar amount, so the
                 // inputs are treated as mass-based.
-                double num2 = compositions[i] / component.MolecularWeight;
+                double moles = compositions[i] / component.MolecularWeight;
                 if (component.Component == "CO")
                 {
                     // Each mole of CO takes two hydrogen equivalents off the hydrogen total to
                     // allow for its oxygen.
-                    num -= 2 * num2;
+                    hydrogen -= 2 * moles;
                 }
                 else
                 {
@@ -279,19 +279,19 @@ namespace BelneLia.Ethylene.Furnace
                     {
                         // CO2 carries two oxygens, so four hydrogen equivalents are taken off per
                         // mole.
-                        num -= 4 * num2;
+                        hydrogen -= 4 * moles;
                     }
                 }
-                num += num2 * component.HydrogenContent;
-                num1 += num2 * component.CarbonContent;
+                hydrogen += moles * component.HydrogenContent;
+                carbon += moles * component.CarbonContent;
             }
             // A zero or negative hydrogen or carbon total, including an empty list, returns 0
             // rather than a negative ratio or a division by zero.
-            if (num <= 0 || num1 <= 0)
+            if (hydrogen <= 0 || carbon <= 0)
             {
                 return 0;
             }
-            return num / num1;
+            return hydrogen / carbon;
         }
 
     }

@@ -850,14 +850,14 @@ namespace BelneLia.Ethylene.Furnace
 
 		private void WriteRegressionXmlCorrelationSection(XmlWriter output, int outputIndex, RegressionFormula formula)
 		{
-			VariableBuildInfo output2 = _variables[outputIndex];
+			VariableBuildInfo variable = _variables[outputIndex];
 			output.WriteStartElement("correlation");
-            output.WriteAttributeString("name", output2.Title);
+            output.WriteAttributeString("name", variable.Title);
             output.WriteAttributeString("correlation", XmlConvert.ToString(formula.Fit));
 			output.WriteAttributeString("error", XmlConvert.ToString(formula.Error));
-			output.WriteAttributeString("simulationDataMinimum", XmlConvert.ToString(output2.Min));
-			output.WriteAttributeString("simulationDataMaximum", XmlConvert.ToString(output2.Max));
-			if (output2.IsLogDomain)
+			output.WriteAttributeString("simulationDataMinimum", XmlConvert.ToString(variable.Min));
+			output.WriteAttributeString("simulationDataMaximum", XmlConvert.ToString(variable.Max));
+			if (variable.IsLogDomain)
 			{
 				output.WriteAttributeString("domain", "log");
 			}
@@ -1789,11 +1789,11 @@ namespace BelneLia.Ethylene.Furnace
 					double simulation = inputOutput[i + input.Length, j];
 					double estimate = estimates[i];
 					correctedCorrelation[i].Add(estimate, simulation, weight);
-					double out1 = estimate - simulation;
-					correctedError[i] += weight * out1 * out1;
-					correctedLowest[i] = Math.Min(correctedLowest[i], out1);
-					correctedHighest[i] = Math.Max(correctedHighest[i], out1);
-					meanDeviation[i] += weight * out1;
+					double deviation = estimate - simulation;
+					correctedError[i] += weight * deviation * deviation;
+					correctedLowest[i] = Math.Min(correctedLowest[i], deviation);
+					correctedHighest[i] = Math.Max(correctedHighest[i], deviation);
+					meanDeviation[i] += weight * deviation;
 				}
 			}
 			for (int i = 0; i < correlations.Outputs.Count; i++)
@@ -1846,72 +1846,72 @@ namespace BelneLia.Ethylene.Furnace
 			}
 			#endregion
 			int row = 0;
-			XPathNodeIterator i2 = simulationData.Select("//simulationResult[@feedstockProcessed=\"OK\"]");
-			while (i2.MoveNext())
+			XPathNodeIterator results = simulationData.Select("//simulationResult[@feedstockProcessed=\"OK\"]");
+			while (results.MoveNext())
 			{
-				XPathNavigator analysis = i2.Current;
+				XPathNavigator analysis = results.Current;
 				string furnaceType = analysis.SelectSingleNode("@furnaceType").Value;
 				string feedstockType = analysis.SelectSingleNode("@feedstockType").Value;
 				string feedstock = analysis.SelectSingleNode("@feedstockName").Value;
 				string time = analysis.SelectSingleNode("@runTime").Value;
 				string by = analysis.SelectSingleNode("@runBy").Value;
 				string on = analysis.SelectSingleNode("@runOn").Value;
-				XPathNodeIterator xi = analysis.Select("spyroRun[@result=\"OK\"]");
-				while (xi.MoveNext())
+				XPathNodeIterator runs = analysis.Select("spyroRun[@result=\"OK\"]");
+				while (runs.MoveNext())
 				{
 					// runTime is parsed with the invariant culture and throws when the format is
 					// unexpected.
 					FurnaceSimulationInfo info = new FurnaceSimulationInfo(feedstock, feedstockType, furnaceType, by, on, Convert.ToDateTime(time, CultureInfo.InvariantCulture));
 					info.Id = row;
 					simulations.Add(info);
-					XPathNodeIterator ii = xi.Current.Select("inputs/operatingParameters/@*");
-					while (ii.MoveNext())
+					XPathNodeIterator attributes = runs.Current.Select("inputs/operatingParameters/@*");
+					while (attributes.MoveNext())
 					{
-						string name = ii.Current.Name;
-						for (int iii = 0; iii < inputs.Count; iii++)
-						{
-							if (inputs[iii] == name)
-							{
-								inputOutput[iii, row] = double.Parse(ii.Current.Value, CultureInfo.InvariantCulture);
-								break;
-							}
-						}
-					}
-					ii = xi.Current.Select("inputs/fullAnalysis/@*");
-					while (ii.MoveNext())
-					{
-						string name = ii.Current.Name;
+						string name = attributes.Current.Name;
 						for (int a = 0; a < inputs.Count; a++)
 						{
 							if (inputs[a] == name)
 							{
-								inputOutput[a, row] = double.Parse(ii.Current.Value, CultureInfo.InvariantCulture);
+								inputOutput[a, row] = double.Parse(attributes.Current.Value, CultureInfo.InvariantCulture);
 								break;
 							}
 						}
 					}
-					ii = xi.Current.Select("outputs/performanceParameters/@*");
-					while (ii.MoveNext())
+					attributes = runs.Current.Select("inputs/fullAnalysis/@*");
+					while (attributes.MoveNext())
 					{
-						string name = ii.Current.Name;
-						for (int a = 0; a < outputs.Count; a++)
+						string name = attributes.Current.Name;
+						for (int a = 0; a < inputs.Count; a++)
 						{
-							if (outputs[a] == name)
+							if (inputs[a] == name)
 							{
-								inputOutput[a + inputs.Count, row] = double.Parse(ii.Current.Value, CultureInfo.InvariantCulture);
+								inputOutput[a, row] = double.Parse(attributes.Current.Value, CultureInfo.InvariantCulture);
 								break;
 							}
 						}
 					}
-					ii = xi.Current.Select("outputs/fullAnalysis/@*");
-					while (ii.MoveNext())
+					attributes = runs.Current.Select("outputs/performanceParameters/@*");
+					while (attributes.MoveNext())
 					{
-						string name = ii.Current.Name;
+						string name = attributes.Current.Name;
 						for (int a = 0; a < outputs.Count; a++)
 						{
 							if (outputs[a] == name)
 							{
-								inputOutput[a + inputs.Count, row] = double.Parse(ii.Current.Value, CultureInfo.InvariantCulture);
+								inputOutput[a + inputs.Count, row] = double.Parse(attributes.Current.Value, CultureInfo.InvariantCulture);
+								break;
+							}
+						}
+					}
+					attributes = runs.Current.Select("outputs/fullAnalysis/@*");
+					while (attributes.MoveNext())
+					{
+						string name = attributes.Current.Name;
+						for (int a = 0; a < outputs.Count; a++)
+						{
+							if (outputs[a] == name)
+							{
+								inputOutput[a + inputs.Count, row] = double.Parse(attributes.Current.Value, CultureInfo.InvariantCulture);
 								break;
 							}
 						}

@@ -32,7 +32,7 @@ namespace BelneLia.Ethylene.Furnace
 
     #region Private Fields
 
-    private IProgressDialog _progess;
+    private IProgressDialog _progress;
     private ArrayList _list = new ArrayList();
 
     #endregion
@@ -41,7 +41,7 @@ namespace BelneLia.Ethylene.Furnace
 
     public RegressionCheckCache(IProgressDialog progress)
     {
-      _progess = progress;
+      _progress = progress;
     }
 
     #endregion
@@ -153,30 +153,30 @@ namespace BelneLia.Ethylene.Furnace
     {
       get
       {
-        if (_progess == null)
+        if (_progress == null)
           return false;
         else
-          return _progess.CanCancel;
+          return _progress.CanCancel;
       }
       set
       {
-        if (_progess != null)
-          _progess.CanCancel = value;
+        if (_progress != null)
+          _progress.CanCancel = value;
       }
     }
     public bool Canceled
     {
       get
       {
-        if (_progess == null)
+        if (_progress == null)
           return false;
         else
-          return _progess.Canceled;
+          return _progress.Canceled;
       }
       set
       {
-        if (_progess != null)
-          _progess.Canceled = value;
+        if (_progress != null)
+          _progress.Canceled = value;
       }
     }
 
@@ -186,20 +186,20 @@ namespace BelneLia.Ethylene.Furnace
 
     public void IncrementProgress(string text)
     {
-      if (_progess != null)
-        _progess.IncrementProgress(text);
+      if (_progress != null)
+        _progress.IncrementProgress(text);
     }
 
     public void IncrementProgress()
     {
-      if (_progess != null)
-        _progess.IncrementProgress();
+      if (_progress != null)
+        _progress.IncrementProgress();
     }
 
     public void SetSecondaryText(string text)
     {
-      if (_progess != null)
-        _progess.SetSecondaryText(text);
+      if (_progress != null)
+        _progress.SetSecondaryText(text);
     }
     #endregion
 

@@ -633,16 +633,16 @@ namespace BelneLia.Ethylene.Furnace
         {
             int ok = 0, bad = 0;
             Dictionary<string, int> messages = new Dictionary<string, int>();
-            string s;
+            string description;
             while (nodes.MoveNext())
             {
                 if (nodes.Current.GetAttribute("result", "") == "OK") ok++;
                 else bad++;
-                s = nodes.Current.GetAttribute("resultDescription", "");
-                if (messages.ContainsKey(s))
-                    messages[s]++;
+                description = nodes.Current.GetAttribute("resultDescription", "");
+                if (messages.ContainsKey(description))
+                    messages[description]++;
                 else
-                    messages.Add(s, 1);
+                    messages.Add(description, 1);
             }
             if (bad > ok / 4)
                 check.Item(RegressionCheckCategory.None, check.SelectLevel(bad > ok, bad > ok / 2, bad > ok / 3, true),
