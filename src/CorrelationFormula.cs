@@ -605,8 +605,7 @@ namespace BelneLia.Ethylene.Furnace
             double data = 0;
             foreach (CorrelationFactor factor in _factors)
             {
-                double value = factor.Value();
-                data += value;
+                data += factor.Value();
             }
             return data;
         }
@@ -617,7 +616,7 @@ namespace BelneLia.Ethylene.Furnace
         /// <returns></returns>
         internal string RawValueProblems()
         {
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            StringBuilder sb = new StringBuilder();
             foreach (CorrelationFactor factor in _factors)
             {
                 if (double.IsNaN(factor.Value()))
@@ -656,8 +655,7 @@ namespace BelneLia.Ethylene.Furnace
         public double ExplainValue(IMessage log)
         {
             double result = 0.0;
-            CorrelationFormulaSet owner = _owner;
-            log.Log(MessageType.Info, "Regression calculation of " + owner.Outputs[_outputIndex]);
+            log.Log(MessageType.Info, "Regression calculation of " + _owner.Outputs[_outputIndex]);
             foreach (CorrelationFactor factor in _factors)
             {
                 double t1 = factor.Term1.Value();

@@ -63,7 +63,6 @@ namespace BelneLia.Ethylene.Furnace
          _mean = copy._mean;
          _min = copy._min;
          _modifier = copy._modifier;
-         _title = copy._title;
          _type = copy._type;
       }
       // BelneLia preflight fix end

@@ -93,10 +93,7 @@ namespace BelneLia.Ethylene.Furnace
                         // overwriting whatever they held before.
                         if (n == 0)
                         {
-                            VariableBuildInfo variableBuildInfo = vi;
-                            double num = (vi.Mean = d);
-
-                            variableBuildInfo.Min = (variableBuildInfo.Max = num);
+                            vi.Min = vi.Max = vi.Mean = d;
                         }
                         else
                         {

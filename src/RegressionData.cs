@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using BelneLia.Common.Library;
 using BelneLia.Ethylene.Common;
-using CultureInfo = System.Globalization.CultureInfo;
 
 namespace BelneLia.Ethylene.Furnace
 {
