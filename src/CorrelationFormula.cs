@@ -338,34 +338,34 @@ namespace BelneLia.Ethylene.Furnace
         /// <returns></returns>
         public override string ToString()
         {
-            string t2;
-            string t1;
+            string term1;
+            string text;
             if (_coefficient < 0)
             {
-                t1 = "- " + Math.Abs(_coefficient).ToString(CultureInfo.InvariantCulture);
+                text = "- " + Math.Abs(_coefficient).ToString(CultureInfo.InvariantCulture);
             }
             else
             {
-                t1 = "+ " + this.Coefficient.ToString(CultureInfo.InvariantCulture);
+                text = "+ " + this.Coefficient.ToString(CultureInfo.InvariantCulture);
             }
 
-            t2 = this._term1.ToString();
-            t1 += t2;
+            term1 = this._term1.ToString();
+            text += term1;
             // Equal terms render as one squared factor; the constant squared renders as nothing.
             if (_term1.Equals(_term2))
             {
-                if (!string.IsNullOrEmpty(t2))
+                if (!string.IsNullOrEmpty(term1))
                 {
                     // assume we can square the parameter - cube and applying other nonlinear
                     // functions generally does not makes sense.
-                    t1 += "^2";
+                    text += "^2";
                 }
             }
             else
             {
-                t1 += this._term2.ToString();
+                text += this._term2.ToString();
             }
-            return t1;
+            return text;
         }
 
         public void WriteXml(XmlWriter writer)
